@@ -1,0 +1,28 @@
+/*
+ * Copies a registry key's values, with their kinds, and all of its subkeys recursively into
+ * another key.
+ */
+using Microsoft.Win32;
+
+namespace Installer.Core.Helpers.Registry
+{
+	public static class RegistryKeyExt
+	{
+		public static void CopyTo(this RegistryKey src, RegistryKey dst)
+		{
+			foreach (var valueName in src.GetValueNames())
+				dst.SetValue(valueName, src.GetValue(valueName), src.GetValueKind(valueName));
+
+			foreach (var subkKeyName in src.GetSubKeyNames())
+			{
+				using (var subKey = src.OpenSubKey(subkKeyName, false))
+				{
+					// CreateSubKey also opens an existing subkey, so copied values overwrite
+					// same-named values already there.
+					var newKey = dst.CreateSubKey(subkKeyName);
+					subKey.CopyTo(newKey);
+				}
+			}
+		}
+	}
+}
