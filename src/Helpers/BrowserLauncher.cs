@@ -90,7 +90,7 @@ namespace Installer.Core.Helpers
             }
 
             // Only the existence of the key is checked, not what handler it names.
-            using (RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(uriScheme))
+            using (RegistryKey regKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(uriScheme))
             {
                 return regKey != null;
             }

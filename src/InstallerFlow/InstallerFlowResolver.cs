@@ -1,7 +1,7 @@
 /*
  * Picks the installer flow object for a mode from the startup arguments. Install and uninstall
- * choose a silent or normal flow by the IsSilent flag. Update gets a flow only when silent, while
- * hard remove and repair each have a single flow. Every flow shares the bundle provider, stat
+ * choose a silent or normal flow by the IsSilent flag, and so does update, while hard remove and
+ * repair each have a single flow. Every flow shares the bundle provider, stat
  * reporter and configuration manager passed in here, and any other combination ends in an
  * ArgumentException.
  */
@@ -71,13 +71,13 @@ namespace Installer.Core.InstallerFlow
             if (installerMode == InstallerMode.Update)
             {
                 // Version.Parse runs before the silent check, so a missing or malformed
-                // VersionToUpdate throws here even for a non-silent update.
+                // VersionToUpdate throws here for either update flow.
                 var updateVersion = Version.Parse(_args.VersionToUpdate);
 
-                // A non-silent update gets no flow here; it falls through the remaining checks to
-                // the final throw.
                 if (_args.IsSilent)
                     return new SilentProductUpdateFlow(_args.ProductName, updateVersion, _bundleProvider, _statReporter, _configurationManager);
+                else
+                    return new NormalProductUpdateFlow(_args.ProductName, updateVersion, _bundleProvider, _statReporter, _configurationManager);
             }
             // Hard remove targets the product named in the arguments; the repair flow below
             // receives no product name.

@@ -40,7 +40,7 @@ namespace Installer.Core.Helpers.ComputerId
 			// GetVolumeNameForVolumeMountPoint returns a path of the form \\?\Volume{GUID}\; the
 			// pattern keeps the text between the braces, or an empty string when there are none.
 			const string pattern = "{(.*)}";
-			var rootSysDir = Path.GetPathRoot(Environment.SystemDirectory);
+			var rootSysDir = Path.GetPathRoot(string.IsNullOrEmpty(Environment.SystemDirectory) ? "/" : Environment.SystemDirectory);
 			return Regex.Match(GetVolumeNamePinvokeWrapper(rootSysDir), pattern).Groups[1].Value;
 		}
 

@@ -33,7 +33,8 @@ namespace Installer.Core.Helpers.Registry
 			if (string.IsNullOrEmpty(regValue))
 				throw new ArgumentException("Value cannot be null or empty.", "regValue");
 
-			throw new NotImplementedException();
+			_regKey = baseKey.CreateSubKey(regKey);
+			_regValueName = regValue;
 		}
 
 		public virtual void Set<T>(T value)

@@ -91,7 +91,7 @@ namespace Installer.Core.InstallerFlow.Repair
                     _statReporter.ReportStat(Stat.RepairFinish);
                     // This value is returned for every run that reaches this point, whatever
                     // installErrorCode held.
-                    return InstallerResult.HardRemoveCompleted;
+                    return InstallerResult.RepairCompleted;
                 }, ct).ConfigureAwait(false);
             }
             catch (TaskCanceledException)
