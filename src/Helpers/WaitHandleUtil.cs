@@ -1,8 +1,8 @@
 /*
  * Creates named events in the global namespace, so other sessions' processes can signal them.
- * Mono has no named events; there the event is local to this process.
+ * Under Mono a named event is local to this process, so a chat in another process cannot signal
+ * it there and the chat launcher's 10 s wait ends in UninstallStartChatFailed.
  */
-using System.ComponentModel;
 using System.Threading;
 
 namespace Installer.Core.Helpers
@@ -11,14 +11,7 @@ namespace Installer.Core.Helpers
 	{
 		public static EventWaitHandle CreateGlobal(string name)
 		{
-			try
-			{
-				return new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\" + name);
-			}
-			catch (Win32Exception)
-			{
-				return new EventWaitHandle(false, EventResetMode.ManualReset);
-			}
+			return new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\" + name);
 		}
 	}
 }

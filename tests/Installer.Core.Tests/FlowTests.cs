@@ -3,13 +3,16 @@
  * local server and installed by the Windows Installer stand-in, then the failures they rest on.
  */
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Installer.Core.Helpers;
 using Installer.Core.Helpers.Progress;
 using Installer.Core.Helpers.Registry.SharedLibrary;
+using Installer.Core.Helpers.SylaTixHelpers;
 using Installer.Core.InstallerConfiguration;
+using Installer.Core.ViewModels;
 using Xunit;
 
 namespace Installer.Core.Tests
@@ -102,6 +105,36 @@ namespace Installer.Core.Tests
             Assert.Throws<FileNotFoundException>(() =>
                 TestEnvironment.Run(TestEnvironment.Bootstrap("/uninstall /silent /product=SylaTix").CurrentFlow));
             Assert.True(File.Exists(InstalledFile));
+        }
+
+        [Fact]
+        public void ChatOfferedBeforeUninstallEndsTheInstallerWhenItSignals()
+        {
+            _env.InstallFirstVersion();
+            var chat = Path.Combine(_env.InstallFolder, "SylaTix.exe");
+            File.WriteAllText(chat, "#!/bin/sh\necho \"$*\" > \"$0.args\"\n");
+            Process.Start("chmod", $"+x \"{chat}\"").WaitForExit();
+            var boot = TestEnvironment.Bootstrap("/uninstall /product=SylaTix");
+            var shutdownRequested = false;
+            Action onShutdown = () => shutdownRequested = true;
+            MainWindowViewModel.Instance.UIManager.AppShutdownRequested += onShutdown;
+            var chatSide = new Thread(() =>
+            {
+                EventWaitHandle started = null;
+                SpinWait.SpinUntil(() => File.Exists(chat + ".args")
+                    && EventWaitHandle.TryOpenExisting(@"Global\SylaTixUninstallChatStarted", out started), 10000);
+                started?.Set();
+            });
+            chatSide.Start();
+
+            TinyIoC.DI.Current.Resolve<SylaTixChatLauncher>().TryStartChat();
+            MainWindowViewModel.Instance.UIManager.AppShutdownRequested -= onShutdown;
+            chatSide.Join();
+            boot.StatReporter.Flush();
+
+            Assert.Equal("/chat /uninstall /autorun", File.ReadAllText(chat + ".args").Trim());
+            Assert.True(shutdownRequested);
+            Assert.Equal(1, Tracked("UninstallChatStarted"));
         }
 
         [Fact]
