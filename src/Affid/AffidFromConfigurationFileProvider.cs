@@ -1,6 +1,7 @@
 /*
  * The affid saved in config.json by an earlier run; empty when there is no such file.
  */
+using System;
 using System.IO;
 using Exceptionless.Json;
 using Installer.Core.Helpers;
@@ -11,7 +12,7 @@ namespace Installer.Core.Affid
     {
         public AffidInfo GetAffid()
         {
-            var path = ApplicationPathes.InstallerCurrentConfigPath;
+            var path = Environment.ExpandEnvironmentVariables(ApplicationPathes.InstallerCurrentConfigPath);
             if (!File.Exists(path))
                 return new AffidInfo(string.Empty);
 

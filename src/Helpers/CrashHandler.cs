@@ -127,7 +127,7 @@ namespace Installer.Core.Helpers
                 if (!validationResult.IsValid)
                 {
                     _logger.Warn(
-                        $"Failed to initialize ExceptionlessClient. ValidateResult message: {validationResult.Messages}");
+                        $"Failed to initialize ExceptionlessClient. ValidateResult message: {string.Join("; ", validationResult.Messages)}");
                     return;
                 }
                 _logger.Info("Successfully initialize ExceptionlessClient.");

@@ -22,9 +22,7 @@ namespace Installer.Core.Helpers
 		{
 			var webClient = new WebClient();
 			var tcs = new TaskCompletionSource<string>();
-			// Cancelling the token only asks WebClient to stop; the task ends when
-			// DownloadFileCompleted then fires with Cancelled set.
-			ct.Register(() => webClient.CancelAsync());
+			var registration = default(CancellationTokenRegistration);
 
 			_downloadCompleted = false;
 			webClient.DownloadProgressChanged += (o, args) =>
@@ -45,7 +43,7 @@ namespace Installer.Core.Helpers
 			{
 				try
 				{
-					if (arg.Cancelled)
+					if (arg.Cancelled || ct.IsCancellationRequested)
 					{
 						ResetProgress(progress);
 						tcs.TrySetCanceled();
@@ -64,10 +62,15 @@ namespace Installer.Core.Helpers
 				}
 				finally
 				{
+					registration.Dispose();
 					webClient.Dispose();
 				}
 			};
 			webClient.DownloadFileAsync(new Uri(url), filePath);
+			// Registered once the download has started, so a token that is already cancelled stops
+			// it too. Cancelling only asks WebClient to stop; the task ends cancelled when
+			// DownloadFileCompleted then fires, even where the stop shows as an error.
+			registration = ct.Register(() => webClient.CancelAsync());
 
 			return tcs.Task;
 		}

@@ -181,7 +181,7 @@ namespace Installer.Core.InstallerConfiguration
 
         private Dictionary<string, string> ReadPathesFromFile()
         {
-            var pathToINstallerInfoFileInDataFolder = ApplicationPathes.InstallerCurrentConfigPath;
+            var pathToINstallerInfoFileInDataFolder = Environment.ExpandEnvironmentVariables(ApplicationPathes.InstallerCurrentConfigPath);
 
             var installedProducts = new Dictionary<string, string>();
             // A missing file, empty content, or a file without a folder map all give an empty

@@ -87,6 +87,24 @@ namespace Installer.Core.Tests
             TestEnvironment.Run(TestEnvironment.Bootstrap("/repair").CurrentFlow);
             Assert.Equal("one", File.ReadAllText(InstalledFile));
             Assert.Equal(1 + 1 + 3, _env.Requests.Count(x => x == TestEnvironment.PackagePath("1.0.0.0")));
+
+            var cancellation = new CancellationTokenSource();
+            _env.BeforeAnswer = path =>
+            {
+                if (path.EndsWith(".msi"))
+                    cancellation.Cancel();
+            };
+            Assert.ThrowsAny<OperationCanceledException>(() =>
+                TestEnvironment.Run(TestEnvironment.Bootstrap("/repair").CurrentFlow, cancellation.Token));
+            Assert.Equal("one", File.ReadAllText(InstalledFile));
+
+            _env.BeforeAnswer = null;
+            _env.Files[TestEnvironment.PackagePath("1.0.0.0")] = new byte[] { 1, 2, 3 };
+            var boot = TestEnvironment.Bootstrap("/repair");
+            Assert.Throws<InvalidOperationException>(() => TestEnvironment.Run(boot.CurrentFlow));
+            boot.StatReporter.Flush();
+            Assert.Equal(1, Tracked("RepairFailed"));
+            Assert.Equal(2, Tracked("RepairFinish"));
         }
 
         [Fact]
@@ -191,7 +209,7 @@ namespace Installer.Core.Tests
             progress.Completed += cancellation.Cancel;
 
             using (var reporter = new TotalProgressReporter(progress))
-                Assert.ThrowsAny<OperationCanceledException>(() => boot.CurrentFlow.RunFlowAsync(cancellation.Token, reporter).GetAwaiter().GetResult());
+            Assert.ThrowsAny<OperationCanceledException>(() => boot.CurrentFlow.RunFlowAsync(cancellation.Token, reporter).GetAwaiter().GetResult());
             boot.StatReporter.Flush();
 
             Assert.Equal(1, Tracked("InstallCancel"));

@@ -25,18 +25,21 @@ namespace Installer.Core.Tests
                 var msi = new MsiProgressHelper(progress);
                 msi.HandleMsiProgress(new MsiProgressMessage("1: 0 2: 200 3: 0 4: 0"));
                 msi.HandleMsiProgress(new MsiProgressMessage("1: 2 2: 100 3: 0 4: 0"));
-                Assert.Equal(50, msi.RealProgress);
+                Assert.Equal(16, msi.RealProgress);
                 msi.HandleMsiProgress(new MsiProgressMessage("1: 0 2: 200 3: 0 4: 0"));
                 msi.HandleMsiProgress(new MsiProgressMessage("1: 2 2: 50 3: 0 4: 0"));
-                Assert.Equal(75, msi.RealProgress);
+                Assert.Equal(41, msi.RealProgress);
+                msi.HandleMsiProgress(new MsiProgressMessage("1: 0 2: 10 3: 0 4: 0"));
+                msi.HandleMsiProgress(new MsiProgressMessage("1: 2 2: 5 3: 0 4: 0"));
+                Assert.Equal(83, msi.RealProgress);
                 msi.HandleMsiProgress(new MsiProgressMessage("1: 0 2: 10 3: 0 4: 0"));
                 msi.HandleMsiProgress(new MsiProgressMessage("1: 2 2: 20 3: 0 4: 0"));
-                Assert.Equal(75, msi.RealProgress);
+                Assert.Equal(83, msi.RealProgress);
                 progress.Reset();
                 msi.ReportComplete();
                 progress.SetCompleted();
             }
-            Assert.Equal(new[] { 25, 50, 75, 87, 100 }, totals);
+            Assert.Equal(new[] { 25, 50, 58, 70, 91, 100 }, totals);
         }
 
         [Fact]

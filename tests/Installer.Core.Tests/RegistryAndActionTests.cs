@@ -34,6 +34,7 @@ namespace Installer.Core.Tests
             Assert.Null(RegistryApi.GetValue(Key + @"\Sub", "Name"));
             Assert.Throws<InvalidOperationException>(() => RegistryApi.DeleteKey(Key));
             RegistryApi.DeleteTree(Key);
+            Assert.Null(RegistryApi.GetValue(Key + @"\Sub", "Name"));
             Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Dorvato\Registry"));
             Assert.Throws<NotImplementedException>(() => RegistryApi.SetValue(@"HKEY_NOWHERE\Key", "Name", "value"));
         }
@@ -49,6 +50,11 @@ namespace Installer.Core.Tests
                 Assert.Equal(7, accessor.Get(7));
                 accessor.DeleteValue();
                 Assert.Equal("none", accessor.Get("none"));
+            }
+            using (var key = Registry.CurrentUser.OpenSubKey(@"Software\Dorvato\Registry", true))
+            {
+                new RegistryKeyAccessor(key).GetValueAccessor("Count").Set(9);
+                Assert.Equal(9, key.GetValue("Count"));
             }
         }
 

@@ -119,6 +119,7 @@ namespace Installer.Core.Tests
             {
                 File.WriteAllText(Path.Combine(oldFolder, "config.json"), "{}");
                 File.WriteAllText(Path.Combine(oldFolder, "installer.log"), "old log");
+                File.WriteAllText(ApplicationPathes.InstallerExpectedPath, "an older installer");
 
                 DorvatoDataUpdater.MoveInstallerData();
 

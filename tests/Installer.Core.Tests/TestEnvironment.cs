@@ -54,6 +54,11 @@ namespace Installer.Core.Tests
 
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
+        /// <summary>
+        /// Runs on the server's thread before a request is answered.
+        /// </summary>
+        public Action<string> BeforeAnswer { get; set; }
+
         public string InstallFolder => Path.GetFullPath(ApplicationPathes.DefaultInstallationPath);
 
         public static string BundleBesideInstaller => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bundle.xml");
@@ -73,6 +78,7 @@ namespace Installer.Core.Tests
                 }
                 var path = context.Request.Url.AbsolutePath;
                 Requests.Enqueue(context.Request.Url.PathAndQuery);
+                BeforeAnswer?.Invoke(path);
                 byte[] body;
                 int failures;
                 if (path == "/tracker/v1/track")

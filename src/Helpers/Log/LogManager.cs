@@ -36,7 +36,7 @@ namespace Installer.Core.Helpers.Log
 			Trace.Listeners.Clear();
 			Trace.Listeners.Add(logger);
 			Trace.Listeners.Add(new ConsoleTraceListener(false));
-			Trace.Listeners.Add(new ExceptionlessTraceListener());
+			Trace.Listeners.Add(ExceptionlessListener = new ExceptionlessTraceListener());
 			Trace.AutoFlush = true;
 			Trace.IndentSize = 4;
 

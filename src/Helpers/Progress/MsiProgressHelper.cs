@@ -23,13 +23,14 @@ namespace Installer.Core.Helpers.Progress
 		private int _maxMsiProgress;
 		private int _realProgress;
 
-		private int _countOfResets;
+		// The first OperationStart opens the first phase and brings the count to zero.
+		private int _countOfResets = -1;
 
 		public int RealProgress
 		{
 			get
 			{
-				// Example: after two resets the earlier phases give 66.67; 50 of 200 ticks adds
+				// Example: in the third phase the earlier phases give 66.67; 50 of 200 ticks adds
 				// 25/3 = 8.33, so the result is 75. A value above 100 leaves the last value in
 				// place.
 				var progressFromSeriesOfMsi = _countOfResets * MaxProgress / 3;
@@ -55,8 +56,8 @@ namespace Installer.Core.Helpers.Progress
 
 		private void Reset(int maxValue)
 		{
-			// Resets past the second stay counted as two, so any later phase keeps scaling within
-			// the last third.
+			// Phases past the third stay counted as the third, so any later phase keeps scaling
+			// within the last third.
 			if (_countOfResets < ExpectedCountOfResets)
 				_countOfResets++;
 

@@ -11,8 +11,9 @@ namespace Installer.Core.Helpers.Registry
 	{
 		private readonly RegistryKey _key;
 
-		public RegistryKeyAccessor()
+		public RegistryKeyAccessor(RegistryKey key)
 		{
+			_key = key;
 		}
 
 		public IRegistryValueAccessor GetValueAccessor(string valueName)

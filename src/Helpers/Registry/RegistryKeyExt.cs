@@ -19,8 +19,8 @@ namespace Installer.Core.Helpers.Registry
 				{
 					// CreateSubKey also opens an existing subkey, so copied values overwrite
 					// same-named values already there.
-					var newKey = dst.CreateSubKey(subkKeyName);
-					subKey.CopyTo(newKey);
+					using (var newKey = dst.CreateSubKey(subkKeyName))
+						subKey.CopyTo(newKey);
 				}
 			}
 		}

@@ -50,7 +50,7 @@ namespace Installer.Core.Helpers.SylaTixHelpers
 				{
 					// The event is created before the process starts, so a signal sent right after
 					// launch is not missed.
-					var eventWaitHandle = WaitHandleUtil.CreateGlobal("SylaTixUninstallChatStarted");
+					using var eventWaitHandle = WaitHandleUtil.CreateGlobal("SylaTixUninstallChatStarted");
 
 					Process.Start(sylaTixExePath, "/chat /uninstall /autorun");
 					Logger.Info($"Starting {sylaTixExePath} /chat /uninstall /autorun process");

@@ -80,6 +80,8 @@ namespace Installer.Core.InstallerFlow.Repair
                     installFromFileFlow.RemoveData(true);
                     var installErrorCode = await _webInstaller.InstallAsync(productToRepair, ct, currentProgress, msiPath,
                         InstallationParameters);
+                    if (installErrorCode != InstallErrorCode.Success && installErrorCode != InstallErrorCode.RebootRequired)
+                        throw new InvalidOperationException($"Repairing {productToRepair?.Name} failed with code {installErrorCode}.");
                     // The wrapped result carries the product and target folder that the post
                     // actions and the path record below consume.
                     var installSucceeded = WebInstallResult<Product>.Create(installErrorCode, msiPath,
@@ -89,8 +91,6 @@ namespace Installer.Core.InstallerFlow.Repair
                     _configurationManager.AddInstalledProductPath(installSucceeded.Product?.Name,
                         installSucceeded.InstallFolderPath);
                     _statReporter.ReportStat(Stat.RepairFinish);
-                    // This value is returned for every run that reaches this point, whatever
-                    // installErrorCode held.
                     return InstallerResult.RepairCompleted;
                 }, ct).ConfigureAwait(false);
             }
@@ -137,7 +137,7 @@ namespace Installer.Core.InstallerFlow.Repair
                 File.Copy(tempFolderMsi, msiToInstallFolder, true);
                 return msiToInstallFolder;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 _logger.Error(ex, "Failad download msi");
                 var msiToInstall32 = Path.Combine(ApplicationPathes.InstallerDataFolder, "SylaTix32.msi");

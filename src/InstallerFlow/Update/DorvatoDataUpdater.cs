@@ -61,9 +61,8 @@ namespace Installer.Core.InstallerFlow.Update
         }
 
         /// <summary>
-        /// Returns true only when a copy was made, and the caller ignores the result. File.Copy
-        /// without overwrite throws if a file already sits at the expected path; the outer handler
-        /// then catches it before the old folder is deleted.
+        /// Returns true only when a copy was made, and the caller ignores the result. A file already
+        /// at the expected path is overwritten.
         /// </summary>
         private static bool TryCopyInstaller()
         {
@@ -80,7 +79,7 @@ namespace Installer.Core.InstallerFlow.Update
                 // letter case counts as different and triggers a copy.
                 if (!executingAssembly.Location.Equals(expectedInstallerPath))
                 {
-                    File.Copy(executingAssembly.Location, expectedInstallerPath);
+                    File.Copy(executingAssembly.Location, expectedInstallerPath, true);
                     updated = true;
                 }
             }

@@ -79,7 +79,7 @@ namespace Installer.Core.Helpers.Registry.SharedLibrary
 		{
 			string subKeyName;
 			using (var baseKey = GetBaseKeyFromKeyName(key, out subKeyName))
-			using (var registryKey = baseKey.CreateSubKey(subKeyName))
+			using (var registryKey = baseKey.OpenSubKey(subKeyName, false))
 			{
 				return registryKey?.GetValue(valueName);
 			}
