@@ -209,7 +209,7 @@ namespace Installer.Core.Tests
             progress.Completed += cancellation.Cancel;
 
             using (var reporter = new TotalProgressReporter(progress))
-            Assert.ThrowsAny<OperationCanceledException>(() => boot.CurrentFlow.RunFlowAsync(cancellation.Token, reporter).GetAwaiter().GetResult());
+                Assert.ThrowsAny<OperationCanceledException>(() => boot.CurrentFlow.RunFlowAsync(cancellation.Token, reporter).GetAwaiter().GetResult());
             boot.StatReporter.Flush();
 
             Assert.Equal(1, Tracked("InstallCancel"));
