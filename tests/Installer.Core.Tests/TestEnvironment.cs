@@ -79,20 +79,27 @@ namespace Installer.Core.Tests
                 var path = context.Request.Url.AbsolutePath;
                 Requests.Enqueue(context.Request.Url.PathAndQuery);
                 BeforeAnswer?.Invoke(path);
-                byte[] body;
-                int failures;
-                if (path == "/tracker/v1/track")
-                    context.Response.StatusCode = 200;
-                else if (FailuresLeft.TryGetValue(path, out failures) && failures > 0)
+                try
                 {
-                    FailuresLeft[path] = failures - 1;
-                    context.Response.StatusCode = 500;
+                    byte[] body;
+                    int failures;
+                    if (path == "/tracker/v1/track")
+                        context.Response.StatusCode = 200;
+                    else if (FailuresLeft.TryGetValue(path, out failures) && failures > 0)
+                    {
+                        FailuresLeft[path] = failures - 1;
+                        context.Response.StatusCode = 500;
+                    }
+                    else if (Files.TryGetValue(path, out body))
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    else
+                        context.Response.StatusCode = 404;
+                    context.Response.Close();
                 }
-                else if (Files.TryGetValue(path, out body))
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                else
-                    context.Response.StatusCode = 404;
-                context.Response.Close();
+                catch (Exception)
+                {
+                    // The client went away, as a cancelled download does.
+                }
             }
         }
 
