@@ -99,7 +99,7 @@ namespace Installer.Core.InstallerFlow.Install
                 var code = await _webInstaller.InstallAsync(product, ct, progress.CurrentOperationProgress, packagePath, parameters);
                 if (code == InstallErrorCode.Cancelled)
                     throw new OperationCanceledException($"Installing {product.Name} was canceled.");
-                if (code != InstallErrorCode.Success && code != InstallErrorCode.RebootRequired)
+                if (!WebInstaller.IsSucceeded(code))
                     throw new InvalidOperationException($"Installing {product.Name} failed with code {code}.");
 
                 result.RebootRequired |= code == InstallErrorCode.RebootRequired;

@@ -87,7 +87,7 @@ namespace Installer.Core.InstallerFlow.Install
             return TaskEx.Run(() => strategy.Install(packagePath, parameters.TargetDirectory, progress, ct));
         }
 
-        private static bool IsSucceeded(InstallErrorCode code)
+        internal static bool IsSucceeded(InstallErrorCode code)
         {
             return code == InstallErrorCode.Success || code == InstallErrorCode.RebootRequired;
         }

@@ -80,7 +80,7 @@ namespace Installer.Core.InstallerFlow.Repair
                     installFromFileFlow.RemoveData(true);
                     var installErrorCode = await _webInstaller.InstallAsync(productToRepair, ct, currentProgress, msiPath,
                         InstallationParameters);
-                    if (installErrorCode != InstallErrorCode.Success && installErrorCode != InstallErrorCode.RebootRequired)
+                    if (!WebInstaller.IsSucceeded(installErrorCode))
                         throw new InvalidOperationException($"Repairing {productToRepair?.Name} failed with code {installErrorCode}.");
                     // The wrapped result carries the product and target folder that the post
                     // actions and the path record below consume.

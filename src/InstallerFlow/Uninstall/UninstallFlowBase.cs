@@ -13,6 +13,7 @@ using Installer.Core.Helpers;
 using Installer.Core.Helpers.Log;
 using Installer.Core.Helpers.Progress;
 using Installer.Core.InstallerConfiguration;
+using Installer.Core.InstallerFlow.Install;
 using Installer.Core.InstallingStrategies;
 using Installer.Core.StatReporter;
 using Installer.Core.XmlContracts.Products;
@@ -77,7 +78,7 @@ namespace Installer.Core.InstallerFlow.Uninstall
                     folder = ApplicationPathes.DefaultInstallationPath;
 
                 var code = _installingFactory.GetStrategy(packagePath).Remove(packagePath, folder, progress, ct);
-                if (code != InstallErrorCode.Success && code != InstallErrorCode.RebootRequired)
+                if (!WebInstaller.IsSucceeded(code))
                     throw new InvalidOperationException($"Removing {product.Name} failed with code {code}.");
 
                 _configurationManager.RemoveInstalledProductPath(product.Name);
