@@ -99,18 +99,18 @@ namespace Installer.Core.Helpers
         private static bool TryGetIExplorerPath(out string iexploreFilePath)
         {
             string iExplorerFileRelativePath = @"\Internet Explorer\iexplore.exe";
-            string iExplorePathOnx86_return64 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + iExplorerFileRelativePath;
-            string iExplorePath64 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + iExplorerFileRelativePath;
+            string programFilesIExplorerPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + iExplorerFileRelativePath;
+            string programFilesX86IExplorerPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + iExplorerFileRelativePath;
             // ProgramFiles is checked before ProgramFilesX86 and the first existing executable
             // wins; the out value is an empty string when neither exists.
-            if (File.Exists(iExplorePathOnx86_return64))
+            if (File.Exists(programFilesIExplorerPath))
             {
-                iexploreFilePath = iExplorePathOnx86_return64;
+                iexploreFilePath = programFilesIExplorerPath;
                 return true;
             }
-            if (File.Exists(iExplorePath64))
+            if (File.Exists(programFilesX86IExplorerPath))
             {
-                iexploreFilePath = iExplorePath64;
+                iexploreFilePath = programFilesX86IExplorerPath;
                 return true;
             }
             iexploreFilePath = String.Empty;

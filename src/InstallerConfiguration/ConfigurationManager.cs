@@ -67,16 +67,16 @@ namespace Installer.Core.InstallerConfiguration
 
         public void AddInstalledProductPath(string productName, string installResultInstallFolderPath)
         {
-            var existingPathies = _installerConfiguration.InstalledProductPathes;
+            var existingPathes = _installerConfiguration.InstalledProductPathes;
             // Adding for a product that already has a folder replaces it, so each product keeps
             // one folder; the file is rewritten on every call.
-            if (existingPathies.ContainsKey(productName))
+            if (existingPathes.ContainsKey(productName))
             {
-                existingPathies[productName] = installResultInstallFolderPath;
+                existingPathes[productName] = installResultInstallFolderPath;
             }
             else
             {
-                existingPathies.Add(productName, installResultInstallFolderPath);
+                existingPathes.Add(productName, installResultInstallFolderPath);
             }
             SaveToFile();
         }
@@ -165,13 +165,13 @@ namespace Installer.Core.InstallerConfiguration
 
         private void SaveToFile()
         {
-            var pathToINstallerInfoFileInDataFolder = ApplicationPathes.InstallerCurrentConfigPath;
+            var pathToInstallerInfoFileInDataFolder = ApplicationPathes.InstallerCurrentConfigPath;
             var jsonConfig = Json.Serialize<IInstallerConfiguration>(_installerConfiguration);
             try
             {
                 // The path is expanded for environment variables before writing. Only a missing
                 // directory is caught and logged, so other I/O errors reach the caller.
-                File.WriteAllText(Environment.ExpandEnvironmentVariables(pathToINstallerInfoFileInDataFolder), jsonConfig);
+                File.WriteAllText(Environment.ExpandEnvironmentVariables(pathToInstallerInfoFileInDataFolder), jsonConfig);
             }
             catch (DirectoryNotFoundException e)
             {
@@ -181,16 +181,16 @@ namespace Installer.Core.InstallerConfiguration
 
         private Dictionary<string, string> ReadPathesFromFile()
         {
-            var pathToINstallerInfoFileInDataFolder = Environment.ExpandEnvironmentVariables(ApplicationPathes.InstallerCurrentConfigPath);
+            var pathToInstallerInfoFileInDataFolder = Environment.ExpandEnvironmentVariables(ApplicationPathes.InstallerCurrentConfigPath);
 
             var installedProducts = new Dictionary<string, string>();
             // A missing file, empty content, or a file without a folder map all give an empty
             // dictionary.
-            if (File.Exists(pathToINstallerInfoFileInDataFolder))
+            if (File.Exists(pathToInstallerInfoFileInDataFolder))
             {
                 try
                 {
-                    var installerInfoJson = File.ReadAllText(pathToINstallerInfoFileInDataFolder);
+                    var installerInfoJson = File.ReadAllText(pathToInstallerInfoFileInDataFolder);
                     if (!string.IsNullOrWhiteSpace(installerInfoJson))
                     {
                         var configuration =

@@ -13,13 +13,13 @@ namespace Installer.Core.Helpers.Registry
 			foreach (var valueName in src.GetValueNames())
 				dst.SetValue(valueName, src.GetValue(valueName), src.GetValueKind(valueName));
 
-			foreach (var subkKeyName in src.GetSubKeyNames())
+			foreach (var subKeyName in src.GetSubKeyNames())
 			{
-				using (var subKey = src.OpenSubKey(subkKeyName, false))
+				using (var subKey = src.OpenSubKey(subKeyName, false))
 				{
 					// CreateSubKey also opens an existing subkey, so copied values overwrite
 					// same-named values already there.
-					using (var newKey = dst.CreateSubKey(subkKeyName))
+					using (var newKey = dst.CreateSubKey(subKeyName))
 						subKey.CopyTo(newKey);
 				}
 			}

@@ -76,20 +76,20 @@ namespace Installer.Core.InstallerFlow.Repair
                     // nor a cached copy, the exception propagates from here and the existing data
                     // stays in place.
                     var msiPath = await GetMsiPathToInstall(ct, productToRepair);
-                    var installFromFileFlow = new SylaTixHardRemover(currentProgress);
-                    installFromFileFlow.RemoveData(true);
+                    var hardRemover = new SylaTixHardRemover(currentProgress);
+                    hardRemover.RemoveData(true);
                     var installErrorCode = await _webInstaller.InstallAsync(productToRepair, ct, currentProgress, msiPath,
                         InstallationParameters);
                     if (!WebInstaller.IsSucceeded(installErrorCode))
                         throw new InvalidOperationException($"Repairing {productToRepair?.Name} failed with code {installErrorCode}.");
                     // The wrapped result carries the product and target folder that the post
                     // actions and the path record below consume.
-                    var installSucceeded = WebInstallResult<Product>.Create(installErrorCode, msiPath,
+                    var installResult = WebInstallResult<Product>.Create(installErrorCode, msiPath,
                         InstallationParameters?.TargetDirectory,
                         productToRepair);
-                    _actionExecutor.ExecutePostActions(installSucceeded, ct);
-                    _configurationManager.AddInstalledProductPath(installSucceeded.Product?.Name,
-                        installSucceeded.InstallFolderPath);
+                    _actionExecutor.ExecutePostActions(installResult, ct);
+                    _configurationManager.AddInstalledProductPath(installResult.Product?.Name,
+                        installResult.InstallFolderPath);
                     _statReporter.ReportStat(Stat.RepairFinish);
                     return InstallerResult.RepairCompleted;
                 }, ct).ConfigureAwait(false);
@@ -130,12 +130,12 @@ namespace Installer.Core.InstallerFlow.Repair
                 // downloading.
                 tempFolderMsi = await _webInstaller.DownloadWithFileCheckAndRetryAsync(productToRepair, ct, new Progress(),
                     ApplicationPathes.TempFolder).ConfigureAwait(false);
-                var msiToInstallFolder = Path.Combine(ApplicationPathes.InstallerDataFolder, Path.GetFileName(tempFolderMsi));
+                var msiToInstallPath = Path.Combine(ApplicationPathes.InstallerDataFolder, Path.GetFileName(tempFolderMsi));
                 // The downloaded file is copied into the installer data folder, overwriting any
                 // earlier copy. When its name matches one of the two fixed names below, it becomes
                 // the cached copy that a later failed download falls back on.
-                File.Copy(tempFolderMsi, msiToInstallFolder, true);
-                return msiToInstallFolder;
+                File.Copy(tempFolderMsi, msiToInstallPath, true);
+                return msiToInstallPath;
             }
             catch (Exception ex) when (!(ex is OperationCanceledException))
             {

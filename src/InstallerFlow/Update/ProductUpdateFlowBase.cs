@@ -115,16 +115,16 @@ namespace Installer.Core.InstallerFlow.Update
             try
             {
                 var currentProcess = Process.GetCurrentProcess();
-                var parentProces = currentProcess?.GetParent();
-                bool have = false;
-                if (parentProces?.ProcessName != null && parentProces.ProcessName.Equals("SylaTixService"))
+                var parentProcess = currentProcess?.GetParent();
+                bool canRun = false;
+                if (parentProcess?.ProcessName != null && parentProcess.ProcessName.Equals("SylaTixService"))
                 {
-                    var ver = parentProces?.MainModule?.FileVersionInfo?.FileVersion;
+                    var ver = parentProcess?.MainModule?.FileVersionInfo?.FileVersion;
                     // Version.Parse throws on a null or malformed FileVersion, which ends in the
                     // catch and returns true.
-                    have = Version.Parse(ver) < _versionToUpdate;
+                    canRun = Version.Parse(ver) < _versionToUpdate;
                     _logger.Info($@"Use service version update condition - " +
-                                 $"parent process name: {parentProces.ProcessName} " +
+                                 $"parent process name: {parentProcess.ProcessName} " +
                                  $"parent process version: {ver}" +
                                  $"version to update: {_versionToUpdate}");
                 }
@@ -134,24 +134,24 @@ namespace Installer.Core.InstallerFlow.Update
                     // The version is parsed before the name is compared. A malformed version on
                     // any product reached before a match therefore throws and also ends in the
                     // catch.
-                    have = bundle.Products.Any(x =>
+                    canRun = bundle.Products.Any(x =>
                     {
                         var v = Version.Parse(x.Version);
                         return x.Name == _productName && v < _versionToUpdate;
                     });
                     _logger.Info($@"Use bundle update condition - " +
-                                 $"parent process name: {parentProces?.ProcessName} " +
+                                 $"parent process name: {parentProcess?.ProcessName} " +
                                  $"version to update: {_versionToUpdate}");
                 }
 
-                if (!have)
+                if (!canRun)
                 {
                     _logger.Warn(
                         $@"Can't run UpdateFlow. There are no product with name {_productName} " +
                         $"or product with later version than {_versionToUpdate} alredy installed.");
                 }
 
-                return have;
+                return canRun;
             }
             catch (Exception e)
             {
