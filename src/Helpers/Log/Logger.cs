@@ -17,7 +17,7 @@ namespace Installer.Core.Helpers.Log
 			_loggerName = loggerName;
 		}
 
-		#region ITrace implementation
+		#region ILogger implementation
 
 		public void Info(string message)
 		{
@@ -58,7 +58,7 @@ namespace Installer.Core.Helpers.Log
 
 		public void Error(Exception exception)
 		{
-			Trace.TraceError(LayoutMessage(((object)exception).ToString()));
+			Trace.TraceError(LayoutMessage(exception.ToString()));
 		}
 
 		public void Flush()

@@ -29,7 +29,7 @@ namespace Installer.Core.InstallerFlow.Uninstall
         /// </summary>
         public override async Task<InstallerResult> RunFlowAsync(CancellationToken ct, ITotalProgressReporter<int> progress)
         {
-            InstallerResult res = await TaskEx.Run(
+            return await TaskEx.Run(
                     () =>
                     {
                         var hardRemover = new SylaTixHardRemover(progress.CurrentOperationProgress);
@@ -37,8 +37,6 @@ namespace Installer.Core.InstallerFlow.Uninstall
                         return InstallerResult.HardRemoveCompleted;
                     },
                     ct).ConfigureAwait(false);
-
-            return res;
         }
 
         protected override bool ShowUninstallOffer(Product product)

@@ -30,7 +30,7 @@ namespace Installer.Core.InstallerFlow.Update
                     // behind as well.
                     var oldInstallerDataFiles = Directory.EnumerateFiles(oldInstallerDataFolder)
                         .Where(x => !x.Contains("installer.exe") && !x.Contains(".log"));
-                    Logger.Info($"Start copy installer data");
+                    Logger.Info("Start copy installer data");
                     foreach (var file in oldInstallerDataFiles)
                     {
                         try
