@@ -73,7 +73,7 @@ namespace Installer
         {
             var shutdownRequested = false;
             MainWindowViewModel.Instance.UIManager.AppShutdownRequested += () => shutdownRequested = true;
-            var chatLauncher = TinyIoC.DI.Current.Resolve<SylaTixChatLauncher>();
+            var chatLauncher = TinyIoC.TinyIoCContainer.Current.Resolve<SylaTixChatLauncher>();
             chatLauncher.TryStartChat();
             if (!shutdownRequested)
                 chatLauncher.SendStat();

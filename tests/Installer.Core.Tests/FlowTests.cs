@@ -27,7 +27,7 @@ namespace Installer.Core.Tests
 
         private string KeptPackage => Path.Combine(ApplicationPathes.InstallerDataFolder, "SylaTix32.msi");
 
-        private static string RecordedFolder => TinyIoC.DI.Current.Resolve<IConfigurationManager>().GetInstalledProductPath("SylaTix");
+        private static string RecordedFolder => TinyIoC.TinyIoCContainer.Current.Resolve<IConfigurationManager>().GetInstalledProductPath("SylaTix");
 
         private int Tracked(string substep) => _env.Requests.Count(x => x.Contains($"&substep={substep}&"));
 
@@ -145,7 +145,7 @@ namespace Installer.Core.Tests
             });
             chatSide.Start();
 
-            TinyIoC.DI.Current.Resolve<SylaTixChatLauncher>().TryStartChat();
+            TinyIoC.TinyIoCContainer.Current.Resolve<SylaTixChatLauncher>().TryStartChat();
             MainWindowViewModel.Instance.UIManager.AppShutdownRequested -= onShutdown;
             chatSide.Join();
             boot.StatReporter.Flush();

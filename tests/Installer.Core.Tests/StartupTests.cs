@@ -97,14 +97,14 @@ namespace Installer.Core.Tests
             Assert.Equal("", config.ReferalId);
             Assert.False(string.IsNullOrEmpty(config.CompId));
 
-            var manager = TinyIoC.DI.Current.Resolve<IConfigurationManager>();
+            var manager = TinyIoC.TinyIoCContainer.Current.Resolve<IConfigurationManager>();
             manager.AddInstalledProductPath("SylaTix", "/opt/first");
             manager.AddInstalledProductPath("SylaTix", "/opt/sylatix");
             manager.AddInstalledProductPath("Other", "/opt/other");
             manager.RemoveInstalledProductPath("Other");
 
             TestEnvironment.Bootstrap("");
-            var reloaded = TinyIoC.DI.Current.Resolve<IConfigurationManager>();
+            var reloaded = TinyIoC.TinyIoCContainer.Current.Resolve<IConfigurationManager>();
             Assert.Equal("/opt/sylatix", reloaded.GetInstalledProductPath("SylaTix"));
             Assert.Equal("", reloaded.GetInstalledProductPath("Other"));
             Assert.Equal("cli", reloaded.GetConfigurationInfo().Affid);

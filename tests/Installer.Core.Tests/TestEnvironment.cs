@@ -2,7 +2,8 @@
  * Shared ground for the tests: a local HttpListener standing for the download and tracking
  * servers (INSTALLER_STAT_DOMAIN points at it), packages made as tar archives, the bundle.xml an
  * install reads, and clean-up of every folder, file and registry key the installer writes. The
- * tests share ApplicationPathes, the Mono registry and TinyIoC.DI.Current, so they run serially.
+ * tests share ApplicationPathes, the Mono registry and TinyIoCContainer.Current, so they run
+ * serially.
  */
 using System;
 using System.Collections.Concurrent;

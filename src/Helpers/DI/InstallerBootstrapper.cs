@@ -23,7 +23,7 @@ namespace Installer.Core.Helpers.DI
 	{
 		public BootstrapResult Bootstrap(string startupArgs)
 		{
-			TinyIoC.DI container = TinyIoC.DI.Current;
+			TinyIoCContainer container = TinyIoCContainer.Current;
 			container.Register<IComputerIdProvider, ComputerIdProvider>();
 			container.Register<IHttpWebHelper>(new HttpWebHelper("Installer"));
 			container.Register<IFileSystem, RealFileSystem>();
@@ -58,7 +58,7 @@ namespace Installer.Core.Helpers.DI
 										container.Resolve<IInstallerStartupArgs>());
 		}
 
-		private void BootstrapBundleProvider(TinyIoC.DI container)
+		private void BootstrapBundleProvider(TinyIoCContainer container)
 		{
 			container.Register<BundleProviderFactory>();
 			var bundleProvider = container.Resolve<BundleProviderFactory>().GetBundleProvider();
@@ -69,7 +69,7 @@ namespace Installer.Core.Helpers.DI
 			container.Register(bundle);
 		}
 
-		private void BootstrapAffid(TinyIoC.DI container)
+		private void BootstrapAffid(TinyIoCContainer container)
 		{
 			container.Register<PPIAffidProvider>();
 			container.Register<AffidFromPatchInfoProvider>();
@@ -81,7 +81,7 @@ namespace Installer.Core.Helpers.DI
 			container.Register<IAffidProvider, AffidManager>();
 		}
 
-		private void BootstrapPatchInfo(TinyIoC.DI container)
+		private void BootstrapPatchInfo(TinyIoCContainer container)
 		{
 			var patchInfo = InstallerPatchInfoReader.ReadFromFile(System.Reflection.Assembly.GetEntryAssembly().Location);
 			// When the entry executable carries no patch info, an empty info object is registered
